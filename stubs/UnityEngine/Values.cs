@@ -31,7 +31,6 @@ namespace UnityEngine
         public static bool operator !=(Vector3 a, Vector3 b) { return !(a == b); }
         public override bool Equals(object o) { return o is Vector3 && this == (Vector3)o; }
         public override int GetHashCode() { return x.GetHashCode() ^ y.GetHashCode() ^ z.GetHashCode(); }
-        public override string ToString() { return "(" + x + ", " + y + ", " + z + ")"; }
     }
 
     public struct Quaternion
@@ -95,7 +94,6 @@ namespace UnityEngine
 
     public class Texture : Object
     {
-        public int width, height;
         public TextureWrapMode wrapMode;
         public FilterMode filterMode;
     }
@@ -106,8 +104,6 @@ namespace UnityEngine
 
         public Texture2D(int width, int height, TextureFormat format, bool mipmap)
         {
-            this.width = width;
-            this.height = height;
             m_Pixels = new Color32[width * height];
         }
 

@@ -115,8 +115,9 @@ namespace PortGraphics.Tests
         public void InAWindowTheDpadStepsTheCursorAndTheBadgeShowsOnTheControl()
         {
             StandInGame.ShowInventory(true);
-            Pad("Right");
-            // Slot 1 is nearest: its centre is 1040, 700 from the top left.
+            Pad("Right", 0f, 0f, 1f, 0f);
+            // Slot 1 is nearest: its centre is 1040, 700 from the top left. Neither d-pad right nor
+            // the right stick presses a key.
             Assert.Equal("snap on\nwarp 1040 700\n", TakeLog());
             Pad("-");
             Frames(1);
