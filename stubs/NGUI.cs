@@ -184,6 +184,7 @@ public class UICamera : MonoBehaviour
     {
         Collider best = null;
         Camera bestCam = null;
+        float bestZ = float.MaxValue;
         foreach (var ui in GameObject.Active<UICamera>())
         {
             var cam = ui.GetComponent<Camera>();
@@ -194,9 +195,10 @@ public class UICamera : MonoBehaviour
                 Bounds b = c.bounds;
                 Vector3 lo = cam.WorldToScreenPoint(b.min), hi = cam.WorldToScreenPoint(b.max);
                 if (inPos.x < lo.x || inPos.x > hi.x || inPos.y < lo.y || inPos.y > hi.y) continue;
-                if (best != null && b.center.z >= best.bounds.center.z) continue;
+                if (b.center.z >= bestZ) continue;
                 best = c;
                 bestCam = cam;
+                bestZ = b.center.z;
             }
         }
         if (best == null) return false;

@@ -62,10 +62,8 @@ namespace UnityEngine
         // destroys.
         internal static void EndFrame()
         {
-            foreach (var go in GameObject.s_All.ToArray())
-                if (go != null && go.activeInHierarchy)
-                    foreach (var c in go.m_Components.ToArray())
-                        if (c is MonoBehaviour && ((MonoBehaviour)c).enabled) ((MonoBehaviour)c).Update();
+            foreach (var mb in GameObject.Active<MonoBehaviour>())
+                if (mb.enabled) mb.Update();
             var doomed = s_Doomed.ToArray();
             s_Doomed.Clear();
             foreach (var o in doomed) DestroyImmediate(o);

@@ -31,7 +31,7 @@ namespace PortGraphics.Tests
             Assert.Equal(PageBounds("TooltipDivider").min.x, quality.min.x);
             Assert.Equal(quality.max.x + PageBounds("FrameRateMax").min.x - PageBounds("Gamma").max.x, sharpness.min.x);
             Assert.Equal(quality.center.y, sharpness.center.y);
-            Assert.Equal("RCAS Sharpening", Find("PortGraphics.sharpness").GetComponentsInChildren<UILabel>(true)[0].text);
+            Assert.Equal("RCAS Sharpening", Get<UILabel>("PortGraphics.sharpness").text);
             var slider = Get<UIOptionsSlider>("PortGraphics.sharpness");
             Assert.Equal(9, slider.Range);
             Assert.Equal(6, slider.Setting);
