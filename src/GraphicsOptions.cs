@@ -121,10 +121,22 @@ namespace PortGraphics
                 // counts.
                 if (++s_ActiveTicks < 2)
                     return;
-                Build(manager, page);
+                // A Build that throws is undone, so the next tick tries it again on the page as the
+                // game made it.
+                var undo = Undo(page.transform);
+                try
+                {
+                    Build(manager, page);
+                }
+                catch
+                {
+                    undo();
+                    throw;
+                }
                 // Set only after Build returns, so a Build that throws is tried again on the next
-                // tick.
+                // tick. The next manager counts its own two active ticks.
                 s_Manager = manager;
+                s_ActiveTicks = 0;
             }
             catch (Exception ex)
             {
@@ -149,6 +161,29 @@ namespace PortGraphics
                 if (page != null && mgr.QualitySlider.transform.IsChildOf(page.transform))
                     return page;
             throw new InvalidOperationException("no page of UIOptionsManager holds the Graphics Quality slider");
+        }
+
+        /// <summary>
+        /// What puts the page back as it is now: the copies made since go, and every transform and grid
+        /// of the page gets its position and cell height back.
+        /// </summary>
+        private static Action Undo(Transform page)
+        {
+            var positions = new Dictionary<Transform, Vector3>();
+            foreach (var t in page.GetComponentsInChildren<Transform>(true))
+                positions[t] = t.localPosition;
+            var grids = page.GetComponentsInChildren<UIGrid>(true);
+            var cellHeights = Array.ConvertAll(grids, g => g.cellHeight);
+            return () =>
+            {
+                foreach (var t in page.GetComponentsInChildren<Transform>(true))
+                    if (!positions.ContainsKey(t) && t.name.StartsWith(RowPrefix, StringComparison.Ordinal))
+                        UnityEngine.Object.DestroyImmediate(t.gameObject);
+                foreach (var p in positions)
+                    p.Key.localPosition = p.Value;
+                for (int i = 0; i < grids.Length; i++)
+                    grids[i].cellHeight = cellHeights[i];
+            };
         }
 
         /// <summary>Where a transform is, in the page's own space, so positions do not depend on how the window is laid out.</summary>

@@ -31,13 +31,29 @@ namespace PortGraphics.Tests
         }
 
         [Fact]
-        public void APageWithoutAGridOfCheckboxRowsIsReported()
+        public void AFailedBuildIsReportedAndUndoneSoTheNextTickTriesAgain()
         {
             StandInGame.ShowOptions();
-            Object.DestroyImmediate(Find("Occlusion"));
+            var occlusion = Find("Occlusion");
+            occlusion.transform.parent = null;
             Frames(2);
             Assert.StartsWith("fail PortGraphics.Tick: System.InvalidOperationException: the Graphics page has no grid of checkbox rows", TakeLog());
             Assert.False(Has("PortGraphics.0"));
+
+            // The rows would reach below a higher tooltip line: the page is left as the game made it.
+            occlusion.transform.parent = Find("Checks").transform;
+            var divider = Find("TooltipDivider").transform;
+            divider.localPosition = new Vector3(0f, -60f, 0f);
+            Frames(1);
+            Assert.StartsWith("fail PortGraphics.Tick: System.InvalidOperationException: the Graphics page with the rows of the port goes below the tooltip line", TakeLog());
+            Assert.False(Has("PortGraphics.0"));
+            Assert.Equal(140f, Find("Gamma").transform.localPosition.y);
+            Assert.Equal(-40f, occlusion.transform.localPosition.y);
+
+            divider.localPosition = new Vector3(0f, -200f, 0f);
+            Frames(1);
+            Assert.Equal("", TakeLog());
+            Assert.Equal(4, Get<UIOptionsSlider>("PortGraphics.sharpness").Setting);
         }
 
         [Fact]
