@@ -47,19 +47,19 @@ namespace PortGraphics
         /// </summary>
         private static readonly CheckRow[] Rows =
         {
-            new CheckRow(0, "MetalFX Upscaling",
+            new CheckRow(Upscaling, "MetalFX Upscaling",
                 "Upscales the game image to the resolution of the screen with Apple MetalFX. When this is " +
                 "off, the image is stretched with bilinear filtering."),
-            new CheckRow(2, "HDR Output",
+            new CheckRow(Hdr, "HDR Output",
                 "Shows the game with HDR and GT7 tone mapping on a screen that has HDR. When this is off, " +
                 "the game is shown in standard dynamic range."),
-            new CheckRow(3, "16x Anisotropic Filtering",
+            new CheckRow(Anisotropic, "16x Anisotropic Filtering",
                 "Uses 16x anisotropic filtering for the textures of the game, so that surfaces seen at an " +
                 "angle stay sharp."),
-            new CheckRow(4, "Supersampled Shadows (Restart)",
+            new CheckRow(Shadows, "Supersampled Shadows (Restart)",
                 "Draws the dynamic shadows of characters at 4 times the resolution in each direction. A " +
                 "change takes effect when you start the game again."),
-            new CheckRow(5, "32-bit Render Targets (Restart)",
+            new CheckRow(FloatTargets, "32-bit Render Targets (Restart)",
                 "Keeps the intermediate images of the game in 32-bit float, for more precise blending. A " +
                 "change takes effect when you start the game again."),
         };
