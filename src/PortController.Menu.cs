@@ -66,7 +66,7 @@ namespace PortGraphics
 
                 // The squared length is compared with 0.25, so the stick must be pushed at least
                 // 0.5. When it is let go, the last selection stays.
-                if (lx * lx + ly * ly >= PanRelease && s_Buttons.Count > 0)
+                if (lx * lx + ly * ly >= MenuSelect * MenuSelect && s_Buttons.Count > 0)
                 {
                     // 0 is up on the stick.
                     float a = Mathf.Atan2(lx, ly);

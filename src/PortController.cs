@@ -111,10 +111,10 @@ namespace PortGraphics
                     Hold(ButtonCommands[i], (buttons & ButtonBits[i]) != 0);
 
                 // In a window the right stick scrolls instead of panning the camera.
-                float lx = Snap.On ? 0f : s_Axes[2], ly = Snap.On ? 0f : s_Axes[3];
+                float rx = Snap.On ? 0f : s_Axes[2], ry = Snap.On ? 0f : s_Axes[3];
                 // Each pair gets opposite signs, so at most one of left/right and one of
                 // forward/back can pass the press threshold.
-                Pan(0, -lx); Pan(1, lx); Pan(2, ly); Pan(3, -ly);
+                Pan(0, -rx); Pan(1, rx); Pan(2, ry); Pan(3, -ry);
 
                 // Menu goes last, so a trigger press that opens it only affects Snap from the next
                 // tick on.
