@@ -272,7 +272,7 @@ namespace PortGraphics
 
             // Taken before any row is added. This is the grid's lowest y, and the page below the
             // grid starts there.
-            float gridTopIn = PageBounds(page, grid.transform).min.y;
+            float oldGridBottom = PageBounds(page, grid.transform).min.y;
             for (int i = 0; i < Rows.Length; i++)
                 AddCheckRow(grid.transform, template, Rows[i], i);
 
@@ -281,13 +281,13 @@ namespace PortGraphics
                 grid.cellHeight = RowStep;
             grid.Reposition();
 
-            // The rest of the page under the top of the grid moves down by as much as the grid has grown,
+            // The rest of the page below the grid moves down by as much as the grid has grown,
             // and must still end above the tooltip line.
             float gridBottom = PageBounds(page, grid.transform).min.y;
             // How far the grid has grown downward. For example, a bottom of -200 that becomes -350
             // after five 30-unit rows gives 150. When the grid ends higher than before, nothing is
             // moved.
-            float rowsTooTall = gridTopIn - gridBottom;
+            float grown = oldGridBottom - gridBottom;
             float lowest = float.MaxValue;
             foreach (Transform child in page)
             {
@@ -296,11 +296,11 @@ namespace PortGraphics
                 var b = PageBounds(page, child);
                 if (b.size == Vector3.zero)
                     continue;   // a child with no size shows nothing
-                if (b.max.y >= gridTopIn)
-                    continue;   // what reaches above the top of the grid stays where it is
-                if (rowsTooTall > 0f)
-                    SetPagePos(page, child, PagePos(page, child) - new Vector3(0f, rowsTooTall, 0f));
-                lowest = Mathf.Min(lowest, b.min.y - rowsTooTall);
+                if (b.max.y >= oldGridBottom)
+                    continue;   // what reaches above the grid's old bottom stays where it is
+                if (grown > 0f)
+                    SetPagePos(page, child, PagePos(page, child) - new Vector3(0f, grown, 0f));
+                lowest = Mathf.Min(lowest, b.min.y - grown);
             }
             // Page y grows upward, so everything moved must end strictly above the top of the
             // tooltip line. With nothing below the grid, lowest stays at float.MaxValue and
@@ -347,7 +347,7 @@ namespace PortGraphics
             Refresh();
             Debug.Log("PortGraphics: " + Rows.Length +
                 " checkbox rows and the sharpening slider are on the Graphics page; the sliders moved down " +
-                rowsTooTall + " units");
+                grown + " units");
         }
 
         /// <summary>
