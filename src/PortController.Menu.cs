@@ -266,11 +266,11 @@ namespace PortGraphics
                 // z of -10 puts the ring in front of the bar's widgets.
                 s_Root.transform.localPosition = new Vector3(local.x, local.y, -10f);
 
-                float root = s_Root.transform.lossyScale.x;
-                if (root <= 0f) throw new InvalidOperationException("the UI root has no scale");
+                float rootScale = s_Root.transform.lossyScale.x;
+                if (rootScale <= 0f) throw new InvalidOperationException("the UI root has no scale");
                 // Example: an icon with world scale 0.08 under a root of scale 0.002 is 40 root
                 // units.
-                s_IconSize = sample.Icon.transform.lossyScale.x / root;
+                s_IconSize = sample.Icon.transform.lossyScale.x / rootScale;
                 if (s_IconSize <= 0f)
                     throw new InvalidOperationException("an ability bar icon has no size");
 
@@ -300,14 +300,14 @@ namespace PortGraphics
                     s_Buttons.Add(b);
                 }
 
-                var font = (sample.Label != null && sample.Label.font != null) ? sample.Label
+                var fontLabel = (sample.Label != null && sample.Label.font != null) ? sample.Label
                     : (sample.Owner != null && sample.Owner.Label != null) ? sample.Owner.Label : null;
                 // Throws are caught in Tick, so a missing font reports and leaves no half-built
                 // menu in use.
-                if (font == null || font.font == null) throw new InvalidOperationException("the ability bar has no label font");
+                if (fontLabel == null || fontLabel.font == null) throw new InvalidOperationException("the ability bar has no label font");
 
                 s_Name = (UILabel)NGUITools.AddChild(s_Root).AddComponent(typeof(UILabel));
-                s_Name.font = font.font;
+                s_Name.font = fontLabel.font;
                 s_Name.pivot = UIWidget.Pivot.Center;
                 s_Name.depth = Depth + 4;
                 s_Name.multiLine = true;
@@ -322,9 +322,9 @@ namespace PortGraphics
                 float step = s_IconSize * RingMin;
                 // The three prompts are one step (2.4 icons) apart and centred under the ring.
                 // Rows whose icon is missing draw nothing.
-                Ui.Row(s_Root, font.font, shader, -step - g, y, g, GlyphA, "Use", Depth + 4);
-                Ui.Row(s_Root, font.font, shader, -g, y, g, GlyphB, "Back", Depth + 4);
-                Ui.Row(s_Root, font.font, shader, +step - g, y, g, GlyphLT, "Close", Depth + 4);
+                Ui.Row(s_Root, fontLabel.font, shader, -step - g, y, g, GlyphA, "Use", Depth + 4);
+                Ui.Row(s_Root, fontLabel.font, shader, -g, y, g, GlyphB, "Back", Depth + 4);
+                Ui.Row(s_Root, fontLabel.font, shader, +step - g, y, g, GlyphLT, "Close", Depth + 4);
 
                 // A new ring starts with nothing selected, even when rebuilt by Back or a sub-row.
                 s_Selected = -1;
