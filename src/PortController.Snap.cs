@@ -80,7 +80,7 @@ namespace PortGraphics
                 int dir = -1;
                 // A new press wins over a held one. If several are pressed on one tick, the order
                 // is up, down, left, right.
-                for (int i = 0; i < 4; i++) if ((down & DirBits[i]) != 0) { dir = i; break; }
+                for (int i = 0; i < DirBits.Length; i++) if ((down & DirBits[i]) != 0) { dir = i; break; }
                 if (dir >= 0) { s_Dir = dir; s_RepeatAt = now + RepeatDelay; }
                 else if (s_Dir >= 0 && (b & DirBits[s_Dir]) != 0)
                 {
@@ -202,21 +202,20 @@ namespace PortGraphics
                     else
                     {
                         System.Type t = mb.GetType();
-                        object r;
+                        bool r;
                         if (!s_Handlers.TryGetValue(t, out r))
                         {
                             // Reflection results are cached per type.
-                            r = Handles(t, "OnClick") || Handles(t, "OnPress") || Handles(t, "OnDoubleClick") ? Yes : No;
+                            r = Handles(t, "OnClick") || Handles(t, "OnPress") || Handles(t, "OnDoubleClick");
                             s_Handlers[t] = r;
                         }
-                        if (r == Yes) return true;
+                        if (r) return true;
                     }
                 }
                 return false;
             }
 
-            private static readonly object Yes = new object(), No = new object();
-            private static readonly Dictionary<System.Type, object> s_Handlers = new Dictionary<System.Type, object>();
+            private static readonly Dictionary<System.Type, bool> s_Handlers = new Dictionary<System.Type, bool>();
 
             // Whether the type or a base below MonoBehaviour declares a method
             // of that name, which NGUI calls by message.
